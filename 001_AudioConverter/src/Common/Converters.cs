@@ -1,0 +1,10 @@
+namespace AudioConverterClient.Utility
+{
+    public enum ConverterState
+    {
+        Waiting = 0,
+        Start,
+        Converting,
+        Completed
+    }
+}

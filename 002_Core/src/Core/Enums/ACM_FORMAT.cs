@@ -1,0 +1,17 @@
+namespace AudioConverter
+{
+    /// <summary>Flags to specify the types of pcm format and converter search criteria</summary>
+    public enum ACM_FORMAT : int
+    {
+        ACM_FORMATENUMF_ALL = 0x00000000,
+        ACM_FORMATENUMF_WFORMATTAG = 0x00010000,
+        ACM_FORMATENUMF_NCHANNELS = 0x00020000,
+        ACM_FORMATENUMF_NSAMPLESPERSEC = 0x00040000,
+        ACM_FORMATENUMF_WBITSPERSAMPLE = 0x00080000,
+        ACM_FORMATENUMF_CONVERT = 0x00100000,
+        ACM_FORMATENUMF_SUGGEST = 0x00200000,
+        ACM_FORMATENUMF_HARDWARE = 0x00400000,
+        ACM_FORMATENUMF_INPUT = 0x00800000,
+        ACM_FORMATENUMF_OUTPUT = 0x01000000
+    }
+}
