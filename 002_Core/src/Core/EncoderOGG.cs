@@ -123,7 +123,7 @@ namespace AudioConverter.Core
             m_udeMode = OggEncoderMode.Bitrate;
         }
 
-        override public bool Init(int samplerate, short bits, short channels, string file, System.Collections.Generic.List<TagItem> tags)
+        public bool Init(int samplerate, short bits, short channels, string file, System.Collections.Generic.List<TagItem> tags)
         {
             System.Console.WriteLine(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) + @"\Plugins");
             WinAPI_Vorbis.SetDllDirectory(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) + @"\Plugins");
@@ -269,7 +269,7 @@ namespace AudioConverter.Core
             return true;
         }
 
-        override public bool Encode(byte[] buffer_samples, int buffer_len, ref int buffer_used)
+        public bool Encode(byte[] buffer_samples, int buffer_len, ref int buffer_used)
         {
 
             // buffer_samples  is currently an array of bytes, which we need to convert to samples
@@ -334,7 +334,7 @@ namespace AudioConverter.Core
             return true;
         }
 
-        override public bool Encode(float[] buffer_samples, int buffer_len, ref int buffer_used)
+        public bool Encode(float[] buffer_samples, int buffer_len, ref int buffer_used)
         {
             buffer_used = 0;
             int floats = buffer_len;
@@ -390,7 +390,7 @@ namespace AudioConverter.Core
             return true;
         }
 
-        override public bool Close()
+        public bool Close()
         {
             if (m_FileOut == null) return false;
 

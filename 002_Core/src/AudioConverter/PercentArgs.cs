@@ -1,0 +1,20 @@
+using System;
+
+namespace AudioConverter.Lib
+{
+    /// <summary>
+    /// Event data of the conversion progress.
+    /// </summary>
+    public class PercentArgs : EventArgs
+    {
+        /// <summary>
+        /// Progress of the conversion in percent.
+        /// </summary>
+        public int Number { get; set; }
+
+        /// <summary>
+        /// Index of the source file that is converted.
+        /// </summary>
+        public int Track { get; set; }
+    }
+}
