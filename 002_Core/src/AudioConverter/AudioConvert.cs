@@ -626,7 +626,7 @@ namespace AudioConverter.Lib
                     {
                         source = new AudioReader.Core.AudioCDReader(entry.File);
                         Console.WriteLine(source.GetLength().TotalSeconds);
-                        seekability = TimeSpan.FromMilliseconds(source.Length);
+                        seekability = source.GetLength();
                     }
                     else if (DecodeMode == DecodeMode.FFMpeg)
                     {
@@ -825,7 +825,7 @@ namespace AudioConverter.Lib
                     {
                         source = new AudioReader.Core.AudioCDReader(entry.File);
                         Console.WriteLine(source.GetLength().TotalSeconds);
-                        seekability = TimeSpan.FromMilliseconds(source.Length);
+                        seekability = source.GetLength();
                     }
                     else if (DecodeMode == DecodeMode.FFMpeg)
                     {
@@ -1017,7 +1017,7 @@ namespace AudioConverter.Lib
                     {
                         source = new AudioReader.Core.AudioCDReader(entry.File);
                         Console.WriteLine(source.GetLength().TotalSeconds);
-                        seekability = TimeSpan.FromMilliseconds(source.Length);
+                        seekability = source.GetLength();
                     }
                     else if (DecodeMode == DecodeMode.FFMpeg)
                     {
@@ -1475,7 +1475,7 @@ namespace AudioConverter.Lib
                 {
                     source = new AudioReader.Core.AudioCDReader(SourceFile);
                     Console.WriteLine(source.GetLength().TotalSeconds);
-                    seekability = TimeSpan.FromMilliseconds(source.Length);
+                    seekability = source.GetLength();
                 }
                 else if (DecodeMode == DecodeMode.FFMpeg)
                 {
