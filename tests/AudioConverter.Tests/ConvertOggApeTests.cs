@@ -30,7 +30,7 @@ namespace AudioConverter.Tests
         [Fact]
         public void ConvertsToApe()
         {
-            var converter = new AudioConvert { Format = Format.APE, Samplerate = Samplerate.csamples22050, DestinatioFile = Audio.TempFile("result.ape") };
+            var converter = new AudioConvert { Format = Format.APE, DecodeMode = DecodeMode.FFMpeg, Samplerate = Samplerate.csamples22050, DestinatioFile = Audio.TempFile("result.ape") };
             converter.SourceFiles.Add(new SourceFile(Audio.Sine("ape.wav", 2.5)));
 
             Assert.Null(Audio.Convert(converter));

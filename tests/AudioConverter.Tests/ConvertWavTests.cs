@@ -34,6 +34,23 @@ namespace AudioConverter.Tests
             Assert.Equal(100, progress);
         }
 
+        [Theory]
+        [InlineData(Bits.bits8, "Pcm")]
+        [InlineData(Bits.bits32, "IeeeFloat")]
+        public void ConvertsToEachBitDepth(Bits bits, string encoding)
+        {
+            var converter = new AudioConvert { Format = Format.WAV, Bits = bits, DestinatioFile = Audio.TempFile(bits + ".wav") };
+            converter.SourceFiles.Add(new SourceFile(Audio.Wav(bits + "-source.wav", 44100, 2, 1, (frame, channel) => 0.25f)));
+
+            Assert.Null(Audio.Convert(converter));
+
+            WaveFormat format;
+            float[] samples = Audio.Samples(converter.DestinatioFile, out format);
+            Assert.Equal((int)bits, format.BitsPerSample);
+            Assert.Equal(encoding, format.Encoding.ToString());
+            Assert.Equal(0.25, Audio.Mean(samples, 88200, 0, 1), 2);
+        }
+
         [Fact]
         public void MissingSourceRaisesConvertError()
         {
