@@ -54,6 +54,12 @@ namespace AudioConverter.Tests
             Assert.Equal(new Size(8, 6), picture.Image.Size);
             Assert.Equal(196, converter.TagRating);
             Assert.Equal(4f, converter.RatingStars);
+
+            // The lists hold the tags of the file opened last
+            Assert.True(converter.Open(Audio.Mp3("untagged.mp3", 1)));
+            Assert.Empty(converter.TagArtists);
+            Assert.Empty(converter.TagGenres);
+            Assert.Empty(converter.TagImages);
         }
 
         [Fact]

@@ -1578,6 +1578,10 @@ namespace AudioConverter.Lib
             try
             {
                 TagImages.Clear();
+                TagComposers.Clear();
+                TagArtists.Clear();
+                TagPerformers.Clear();
+                TagGenres.Clear();
                 FileNameID3Tags = multimedia_file;
                 libmfileinfo = TagLib.File.Create(multimedia_file);
                 TagTitle = libmfileinfo.Tag.Title;
