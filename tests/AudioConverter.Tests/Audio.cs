@@ -68,11 +68,19 @@ namespace AudioConverter.Tests
         /// </summary>
         public static string Convert(AudioConvert converter)
         {
+            return Finish(converter, converter.Convert);
+        }
+
+        /// <summary>
+        /// Calls the action (Convert, Resume or Cancel) and waits for Done or Error; returns the error message, or null.
+        /// </summary>
+        public static string Finish(AudioConvert converter, Action action)
+        {
             var finished = new ManualResetEventSlim();
             string error = null;
             converter.ConvertDone += (sender, e) => finished.Set();
             converter.ConvertError += (sender, e) => { error = e.String ?? ""; finished.Set(); };
-            converter.Convert();
+            action();
             Assert.True(finished.Wait(TimeSpan.FromMinutes(2)), "the conversion did not end");
             WaitReady(converter);
             return error;

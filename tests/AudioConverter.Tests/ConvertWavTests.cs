@@ -79,11 +79,7 @@ namespace AudioConverter.Tests
             Thread.Sleep(300);
             Assert.Equal(length, new FileInfo(converter.DestinatioFile).Length);
 
-            var finished = new ManualResetEventSlim();
-            converter.ConvertDone += (sender, e) => finished.Set();
-            converter.Resume();
-            Assert.True(finished.Wait(TimeSpan.FromMinutes(2)));
-            Audio.WaitReady(converter);
+            Assert.Null(Audio.Finish(converter, converter.Resume));
             WaveFormat format;
             Assert.InRange(Audio.Samples(converter.DestinatioFile, out format).Length / 96000.0, 299.9, 300.1);
         }
@@ -92,11 +88,7 @@ namespace AudioConverter.Tests
         public void CancelEndsTheConversionEarly()
         {
             var converter = StartLongConversion("cancelled");
-            var finished = new ManualResetEventSlim();
-            converter.ConvertDone += (sender, e) => finished.Set();
-            converter.Cancel();
-            Assert.True(finished.Wait(TimeSpan.FromMinutes(1)));
-            Audio.WaitReady(converter);
+            Assert.Null(Audio.Finish(converter, converter.Cancel));
             WaveFormat format;
             Assert.InRange(Audio.Samples(converter.DestinatioFile, out format).Length / 96000.0, 1, 299);
         }
