@@ -46,7 +46,16 @@ namespace CSCore.Codecs.WAV
             m_reader = reader;
             NAudio.Wave.WaveFormat format = reader.WaveFormat;
             m_format = new WaveFormat(format.SampleRate, format.BitsPerSample, format.Channels,
-                format.Encoding == NAudio.Wave.WaveFormatEncoding.IeeeFloat || (format.Encoding == NAudio.Wave.WaveFormatEncoding.Extensible && format.BitsPerSample == 32) ? AudioEncoding.IeeeFloat : AudioEncoding.Pcm, format.ExtraSize);
+                format.Encoding == NAudio.Wave.WaveFormatEncoding.IeeeFloat || (format.Encoding == NAudio.Wave.WaveFormatEncoding.Extensible && IsFloatSubFormat(format)) ? AudioEncoding.IeeeFloat : AudioEncoding.Pcm, format.ExtraSize);
+        }
+
+        /// <summary>
+        /// The sub format of an extensible format starts at byte 6 of its extra data with the format tag (3 for IEEE float).
+        /// </summary>
+        static bool IsFloatSubFormat(NAudio.Wave.WaveFormat format)
+        {
+            var extra = format as NAudio.Wave.WaveFormatExtraData;
+            return extra != null && extra.ExtraSize >= 22 && extra.ExtraData[6] == (byte)AudioEncoding.IeeeFloat;
         }
 
         public bool CanSeek { get { return true; } }
