@@ -64,22 +64,22 @@ namespace AudioConverter.Core
         private static extern int acmStreamClose(int has, int fdwClose);
 
         [DllImport("msacm32", EntryPoint = "acmMetrics")]
-        private static extern int acmMetrics(int hao, short uMetric, ref long pMetric);
+        private static extern int acmMetrics(IntPtr hao, short uMetric, ref long pMetric);
 
         [DllImport("msacm32", EntryPoint = "acmDriverEnum")]
         private static extern int acmDriverEnum(cbdel_acmDriverEnumCallback fnCallback, IntPtr dwInstance, int fdwEnum);
 
         [DllImport("msacm32", EntryPoint = "acmDriverDetails")]
-        private static extern int acmDriverDetails(int hadid, ref TACMDRIVERDETAILS padd, int fdwDetails);
+        private static extern int acmDriverDetails(IntPtr hadid, ref TACMDRIVERDETAILS padd, int fdwDetails);
 
         [DllImport("msacm32", EntryPoint = "acmDriverOpen")]
-        private static extern int acmDriverOpen(ref int phad, int hadid, int fdwOpen);
+        private static extern int acmDriverOpen(ref IntPtr phad, IntPtr hadid, int fdwOpen);
 
         [DllImport("msacm32", EntryPoint = "acmDriverClose")]
-        private static extern int acmDriverClose(int had, int fdwClose);
+        private static extern int acmDriverClose(IntPtr had, int fdwClose);
 
         [DllImport("msacm32", EntryPoint = "acmFormatEnum")]
-        private static extern int acmFormatEnum(int had, ref TACMFORMATDETAILS pafd, cbdel_acmFormatEnumCallback fnCallback, int dwInstance, ACM_FORMATENUMF fdwEnum);
+        private static extern int acmFormatEnum(IntPtr had, ref TACMFORMATDETAILS pafd, cbdel_acmFormatEnumCallback fnCallback, IntPtr dwInstance, ACM_FORMATENUMF fdwEnum);
 
         [DllImport("msacm32", EntryPoint = "acmFormatTagDetails")]
         private static extern int acmFormatTagDetails(int had, ref TACMFORMATTAGDETAILS paftd, int fdwDetails);
@@ -88,7 +88,7 @@ namespace AudioConverter.Core
         private static extern int acmFormatDetails(int had, ref TACMFORMATDETAILS pafd, int fdwDetails);
 
         [DllImport("msacm32.dll", EntryPoint = "acmFormatTagEnum")]
-        private static extern int acmFormatTagEnum(int had, ref TACMFORMATTAGDETAILS pafd, cbdel_acmFormatTagEnumCallback fnCallback, IntPtr dwInstance, int fdwEnum);
+        private static extern int acmFormatTagEnum(IntPtr had, ref TACMFORMATTAGDETAILS pafd, cbdel_acmFormatTagEnumCallback fnCallback, IntPtr dwInstance, int fdwEnum);
 
         [DllImport("msacm32", EntryPoint = "acmFormatChoose")]
         public static extern int acmFormatChoose(ref TACMFORMATCHOOSE pfmtc);
@@ -112,8 +112,9 @@ namespace AudioConverter.Core
             g_sTag = sTag;
             g_sFormat = sFormat;
             g_bFouned = false;
+            g_Bytes = null;
             var cDE = new cbdel_acmDriverEnumCallback(acmDriverEnumCallback);
-            if (acmDriverEnum(cDE, IntPtr.Zero, 0) == 0)
+            if (acmDriverEnum(cDE, IntPtr.Zero, 0) == 0 && g_bFouned)
                 return true;
             return false;
         }
@@ -131,9 +132,9 @@ namespace AudioConverter.Core
                 return false;
         }
 
-        public static int acmDriverEnumCallback(int haid, int dwInstance, int fdwSupport)
+        public static int acmDriverEnumCallback(IntPtr haid, IntPtr dwInstance, int fdwSupport)
         {
-            int had = 0;
+            IntPtr had = IntPtr.Zero;
             TACMDRIVERDETAILS add = new TACMDRIVERDETAILS();
             TACMFORMATTAGDETAILS atfd = new TACMFORMATTAGDETAILS();
             var TagEnum = new cbdel_acmFormatTagEnumCallback(acmFormatTagEnumCallback);
@@ -164,13 +165,13 @@ namespace AudioConverter.Core
             return (T)Marshal.PtrToStructure(pointer, typeof(T));
         }
 
-        public static int acmFormatEnumCallback(int had, ref TACMFORMATDETAILS pafd, int dwInstance, int fdwSupport)
+        public static int acmFormatEnumCallback(IntPtr had, ref TACMFORMATDETAILS pafd, IntPtr dwInstance, int fdwSupport)
         {
-            if (pafd.getFormatDetails().FormatTag != dwInstance)
+            if (pafd.getFormatDetails().FormatTag != dwInstance.ToInt32())
                 return 1;
             var argcodecs = codecs;
-            var argdrivers = argcodecs.drivers[argcodecs.count];
-            var argTags = argdrivers.Tags[argdrivers.TagCount];
+            ref var argdrivers = ref argcodecs.drivers[argcodecs.count];
+            ref var argTags = ref argdrivers.Tags[argdrivers.TagCount];
             var argnewArray = argTags.formats;
             argTags.formats = new ACM_Format[argTags.formatcount + 1];
             if (argnewArray != null)
@@ -184,8 +185,9 @@ namespace AudioConverter.Core
             {
                 g_Bytes = new byte[pafd.cbwfx + 1];
                 Marshal.Copy(pafd.pwfx, g_Bytes, 0, pafd.cbwfx);
+                g_bFouned = true;
             }
-            var argTAcmFormat = argTags.formats[argTags.formatcount];
+            ref var argTAcmFormat = ref argTags.formats[argTags.formatcount];
             argTAcmFormat.detail = pafd;
             argTAcmFormat.detail.szFormat = pafd.szFormat;
             g_lSize = pafd.cbwfx;
@@ -194,7 +196,7 @@ namespace AudioConverter.Core
             argTags.formatcount = Convert.ToInt16(argTags.formatcount + 1);
             return 1;
         }
-        public static int acmFormatTagEnumCallback(int haid, ref TACMFORMATTAGDETAILS pafd, int dwInstance, int fdwSupport)
+        public static int acmFormatTagEnumCallback(IntPtr haid, ref TACMFORMATTAGDETAILS pafd, IntPtr dwInstance, int fdwSupport)
         {
             TACMFORMATDETAILS afd = new TACMFORMATDETAILS();
             long pMetric = 0;
@@ -219,7 +221,7 @@ namespace AudioConverter.Core
             afd.pwfx = wfx;
             TACMFORMATDETAILS afd2 = new TACMFORMATDETAILS();
             var FormatEnum = new cbdel_acmFormatEnumCallback(acmFormatEnumCallback);
-            ret = acmFormatEnum(codecs.drivers[codecs.count].handle, ref afd, FormatEnum, pafd.dwFormatTag, ACMFormat);
+            ret = acmFormatEnum(codecs.drivers[codecs.count].handle, ref afd, FormatEnum, (IntPtr)pafd.dwFormatTag, ACMFormat);
             Marshal.FreeHGlobal(wfx);
             if (ret != (int)MMSYS_ERRORS.MMSYSERR_NOERROR)
                 return 0;
@@ -242,10 +244,10 @@ namespace AudioConverter.Core
             ch2mWFX.nChannels = channels;
             ch2mWFX.wBitsPerSample = bitspersample;
             ch2mWFX.wFormatTag = 1;
-            ch2mWFX.nBlockAlign = Convert.ToInt32(ch2mWFX.nChannels * (ch2mWFX.wBitsPerSample / 8.0D));
+            ch2mWFX.nBlockAlign = Convert.ToInt16(ch2mWFX.nChannels * (ch2mWFX.wBitsPerSample / 8.0D));
             ch2mWFX.nAvgBytesPerSec = ch2mWFX.nSamplesPerSec * ch2mWFX.nBlockAlign;
             IntPtr pwfxEnum = Marshal.AllocHGlobal(Marshal.SizeOf(ch2mWFX));
-            IntPtr pwfx = Marshal.AllocHGlobal(Marshal.SizeOf(ch2mWFX));
+            IntPtr pwfx = Marshal.AllocHGlobal(WFXSize);
             Marshal.StructureToPtr(ch2mWFX, pwfxEnum, false);
             Marshal.StructureToPtr(ch2mWFX, pwfx, false);
             TACMFORMATCHOOSE ch2mAFC1 = ch2mAFC;
@@ -257,6 +259,16 @@ namespace AudioConverter.Core
             ch2mAFC1.fdwEnum = ACM_FORMATENUMF.ACM_FORMATENUMF_CONVERT;
             ch2mAFC1.pszTitle = Title;
             int result = acmFormatChoose(ref ch2mAFC1);
+            // The chosen format (WAVEFORMATEX and its cbSize extra bytes) is the one the ACM encoder takes, as GetWFX keeps it
+            if (result == 0)
+            {
+                Marshal.Copy(pwfx, wfxBuffer, 0, WFXSize);
+                g_lSize = 18 + BitConverter.ToUInt16(wfxBuffer, 16);
+                g_Bytes = new byte[g_lSize + 1];
+                Array.Copy(wfxBuffer, g_Bytes, g_lSize);
+            }
+            Marshal.FreeHGlobal(pwfxEnum);
+            Marshal.FreeHGlobal(pwfx);
             if (result == 0)
                 return 0;
             return -1;
@@ -320,6 +332,7 @@ namespace AudioConverter.Core
             public short e;
             public short f;
         }
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
         public struct TACMDRIVERDETAILS
         {
             public int cbStruct;
@@ -332,18 +345,18 @@ namespace AudioConverter.Core
             public int fdwSupport;
             public int cFormatTags;
             public int cFilterTags;
-            public int hicon;
+            public IntPtr hicon;
 
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 50)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
             public string szShortName;
 
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 148 * 2)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
             public string szLongName;
 
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
             public string szCopyright;
 
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64 * 2)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
             public string szLicensing;
 
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 512)]
@@ -379,6 +392,7 @@ namespace AudioConverter.Core
             }
         }
 
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
         public struct TACMFORMATDETAILS
         {
             public int cbStruct;
@@ -473,8 +487,8 @@ namespace AudioConverter.Core
 
         public struct ACM_Driver
         {
-            public int haid;
-            public int handle;
+            public IntPtr haid;
+            public IntPtr handle;
             public TACMDRIVERDETAILS detail;
             public ACM_FormatTag[] Tags;
             public short TagCount;
@@ -604,7 +618,7 @@ namespace AudioConverter.Core
             public int Support;
             public int FormatTags;
             public int FilterTags;
-            public int Icon;
+            public IntPtr Icon;
             public string ShortName;
             public string LongName;
             public string Copyright;
@@ -637,13 +651,13 @@ namespace AudioConverter.Core
         }
         public struct MMWAVEFORMATEX
         {
-            public int wFormatTag;
-            public int nChannels;
-            public long nSamplesPerSec;
-            public long nAvgBytesPerSec;
-            public int nBlockAlign;
-            public int wBitsPerSample;
-            public int cbSize;
+            public short wFormatTag;
+            public short nChannels;
+            public int nSamplesPerSec;
+            public int nAvgBytesPerSec;
+            public short nBlockAlign;
+            public short wBitsPerSample;
+            public short cbSize;
         }
         public struct TACMFORMATCHOOSE
         {
@@ -654,7 +668,7 @@ namespace AudioConverter.Core
             public int cbwfx;
             public string pszTitle;
 
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64 * 2)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 48)]
             public string szFormatTag;
 
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64 * 2)]
@@ -680,11 +694,11 @@ namespace AudioConverter.Core
             public short f;
         }
 
-        private delegate int cbdel_acmDriverEnumCallback(int haid, int dwInstance, int fdwSupport);
+        private delegate int cbdel_acmDriverEnumCallback(IntPtr haid, IntPtr dwInstance, int fdwSupport);
 
-        private delegate int cbdel_acmFormatEnumCallback(int had, ref TACMFORMATDETAILS pafd, int dwInstance, int fdwSupport);
+        private delegate int cbdel_acmFormatEnumCallback(IntPtr had, ref TACMFORMATDETAILS pafd, IntPtr dwInstance, int fdwSupport);
 
-        private delegate int cbdel_acmFormatTagEnumCallback(int haid, ref TACMFORMATTAGDETAILS pafd, int dwInstance, int fdwSupport);
+        private delegate int cbdel_acmFormatTagEnumCallback(IntPtr haid, ref TACMFORMATTAGDETAILS pafd, IntPtr dwInstance, int fdwSupport);
         #endregion
 
     }

@@ -8,7 +8,7 @@ namespace AudioConverter.Core
     {
         private const int ACM_STREAMOPENF_NONREALTIME = 0x00000004;
 
-        int m_hStream;
+        IntPtr m_hStream;
         IntPtr m_pwfxSrc;
         IntPtr m_pwfxDst;
         int m_intSrcBlockAlign;
@@ -55,7 +55,7 @@ namespace AudioConverter.Core
             m_pwfxDst = Marshal.AllocHGlobal(fmtSize);
             Marshal.Copy(cACM.g_Bytes, 0, m_pwfxDst, fmtSize);
 
-            if (WinAPI_ACM.acmStreamOpen(ref m_hStream, 0, m_pwfxSrc, m_pwfxDst, 0, 0, 0, ACM_STREAMOPENF_NONREALTIME) != 0)
+            if (WinAPI_ACM.acmStreamOpen(ref m_hStream, IntPtr.Zero, m_pwfxSrc, m_pwfxDst, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, ACM_STREAMOPENF_NONREALTIME) != 0)
             {
                 FreeFormats();
                 return false;
@@ -101,7 +101,7 @@ namespace AudioConverter.Core
 
             ConvertStream(m_bytRest, (int)WinAPI_ACM.ACM_STREAMCONVERTF.ACM_STREAMCONVERTF_END);
             WinAPI_ACM.acmStreamClose(m_hStream, 0);
-            m_hStream = 0;
+            m_hStream = IntPtr.Zero;
 
             long end = m_FileOut.BaseStream.Position;
             m_FileOut.Seek(4, SeekOrigin.Begin);
@@ -127,11 +127,11 @@ namespace AudioConverter.Core
 
             var ash = new WinAPI_ACM.AcmStreamHeader();
             ash.cbStruct = Marshal.SizeOf(ash);
-            ash.pbSrc = src.ToInt32();
+            ash.pbSrc = src;
             ash.cbSrcLength = data.Length;
-            ash.pbDst = dst.ToInt32();
+            ash.pbDst = dst;
             ash.cbDstLength = dstLength;
-            ash.dwRsvdDriver = new int[10];
+            ash.dwRsvdDriver = new int[15];
             IntPtr pAsh = Marshal.AllocHGlobal(ash.cbStruct);
             Marshal.StructureToPtr(ash, pAsh, false);
 

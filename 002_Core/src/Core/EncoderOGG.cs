@@ -181,6 +181,7 @@ namespace AudioConverter.Core
             {
                 // To clean up
                 m_FileOut.Close();
+                m_FileOut = null;
                 FreeStructs();
                 Marshal.FreeHGlobal(og);
                 Marshal.FreeHGlobal(vc);
@@ -214,6 +215,7 @@ namespace AudioConverter.Core
             if (WinAPI_Vorbis.vorbis_analysis_init(m_vd, m_vi) != 0)
             {
                 m_FileOut.Close();
+                m_FileOut = null;
                 FreeStructs();
                 Marshal.FreeHGlobal(og);
                 Marshal.FreeHGlobal(vc);
@@ -224,6 +226,7 @@ namespace AudioConverter.Core
             if (WinAPI_Vorbis.vorbis_block_init(m_vd, m_vb) != 0)
             {
                 m_FileOut.Close();
+                m_FileOut = null;
                 FreeStructs();
                 Marshal.FreeHGlobal(og);
                 Marshal.FreeHGlobal(vc);
@@ -236,6 +239,7 @@ namespace AudioConverter.Core
             if (WinAPI_Vorbis.ogg_stream_init(m_os, serial) != 0)
             {
                 m_FileOut.Close();
+                m_FileOut = null;
                 FreeStructs();
                 Marshal.FreeHGlobal(og);
                 Marshal.FreeHGlobal(vc);
@@ -252,6 +256,7 @@ namespace AudioConverter.Core
             {
                 // Error, close file
                 m_FileOut.Close();
+                m_FileOut = null;
                 FreeStructs();
                 Marshal.FreeHGlobal(og);
                 Marshal.FreeHGlobal(vc);

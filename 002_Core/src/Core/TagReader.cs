@@ -38,10 +38,12 @@ namespace AudioConverter.Core
             var btTag = new byte[128];
             var tagStruct = new StructID3v1();
             var tag = new List<TagItem>();
-            var strm = new FileStream(strFile, FileMode.Open);
-            strm.Seek(-128, SeekOrigin.End);
-            strm.Read(btTag, 0, 128);
-            strm.Close();
+            using (var strm = new FileStream(strFile, FileMode.Open, FileAccess.Read))
+            {
+                strm.Seek(-128, SeekOrigin.End);
+                strm.Read(btTag, 0, 128);
+                strm.Close();
+            }
             var handle = GCHandle.Alloc(btTag, GCHandleType.Pinned);
             Marshal.PtrToStructure(handle.AddrOfPinnedObject(), tagStruct);
             handle.Free();
@@ -56,9 +58,12 @@ namespace AudioConverter.Core
 
                 if (FieldText(tagStruct.Year).Length > 0) tag.Add(new TagItem("Year", FieldText(tagStruct.Year)));
 
+                // ID3v1.0: a nonzero filler byte means the comment takes all 30 bytes and there is no track
+                if (tagStruct.Filler != 0) tagStruct.Comments = (new string(tagStruct.Comments) + (char)tagStruct.Filler + (char)tagStruct.Track).ToCharArray();
+
                 if (FieldText(tagStruct.Comments).Length > 0) tag.Add(new TagItem("Comments", FieldText(tagStruct.Comments)));
 
-                if (tagStruct.Track > 0)
+                if (tagStruct.Filler == 0 && tagStruct.Track > 0)
                     tag.Add(new TagItem("Track", System.Convert.ToString(tagStruct.Track)));
 
                 return tag;

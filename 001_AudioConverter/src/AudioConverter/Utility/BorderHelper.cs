@@ -26,7 +26,7 @@ namespace AudioConverterClient.Utility
 
         private static void OnTextPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            string value = (string)e.NewValue;
+            string value = (string)e.NewValue ?? string.Empty;
 
             FrameworkElement fe = d as FrameworkElement;
 

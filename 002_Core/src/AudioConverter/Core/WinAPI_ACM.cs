@@ -5,22 +5,22 @@ namespace AudioConverter.Core
     internal static class WinAPI_ACM
     {
         #region Structures
-        [StructLayout(LayoutKind.Sequential)]
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
         public class AcmStreamHeader
         {
             public int cbStruct;
             public int fdwStatus;
-            public int dwUser;
-            public int pbSrc;
+            public System.IntPtr dwUser;
+            public System.IntPtr pbSrc;
             public int cbSrcLength;
             public int cbSrcLengthUsed;
-            public int dwSrcUser;
-            public int pbDst;
+            public System.IntPtr dwSrcUser;
+            public System.IntPtr pbDst;
             public int cbDstLength;
             public int cbDstLengthUsed;
-            public int dwDstUser;
+            public System.IntPtr dwDstUser;
             [MarshalAs(UnmanagedType.ByValArray,
-                SizeConst = 10)] public int[] dwRsvdDriver; // must be initialized to 10 elements
+                SizeConst = 15)] public int[] dwRsvdDriver; // must be initialized to 15 elements (10 on 32-bit Windows, which takes a larger header)
 
             public AcmStreamHeader()
             {
@@ -88,7 +88,7 @@ namespace AudioConverter.Core
 
         [DllImport("msacm32")]
         public static extern int acmStreamSize(
-            int has, /// <summary>Handle to the ACM stream</summary>
+            System.IntPtr has, /// <summary>Handle to the ACM stream</summary>
             int cbInput, /// <summary>Length, in bytes, of the source buffer of the conversion</summary>
             ref int pdwOutputBytes, /// <summary>Address where the acmStreamSize function returns the length,
             /// in bytes, required for the destination buffer in a conversion</summary>
@@ -97,48 +97,48 @@ namespace AudioConverter.Core
 
         [DllImport("msacm32")]
         public static extern int acmStreamPrepareHeader(
-            int has, /// <summary>Handle to the ACM stream</summary>
+            System.IntPtr has, /// <summary>Handle to the ACM stream</summary>
             System.IntPtr pAsh, /// <summary>Address of an AcmStreamHeader</summary>
             int dwPreprare /// <summary>Must be zero (0)</summary>
             );
 
         [DllImport("msacm32")]
         public static extern int acmStreamUnprepareHeader(
-            int has, /// <summary>Handle to the ACM stream</summary>
+            System.IntPtr has, /// <summary>Handle to the ACM stream</summary>
             System.IntPtr pAsh, /// <summary>Address of an AcmStreamHeader</summary>
             int fdwUnprepare /// <summary>Must be zero (0)</summary>
             );
 
         [DllImport("msacm32")]
         public static extern int acmStreamOpen(
-            ref int pHas, /// <summary>Target handle to ACM stream</summary>
-            int had, /// <summary>Source handle to ACM stream, if NULL enumerates all</summary>
+            ref System.IntPtr pHas, /// <summary>Target handle to ACM stream</summary>
+            System.IntPtr had, /// <summary>Source handle to ACM stream, if NULL enumerates all</summary>
             /// converters
             System.IntPtr pwfxSrc, /// <summary>Source waveformatex, not NULL</summary>
             System.IntPtr pwfxDst, /// <summary>Destination format or NULL if destination
             /// is known</summary>
-            int pwfltr, /// <summary>Null-destination</summary>
-            int dwCallback, /// <summary>Call back. Null if not required</summary>
-            int dwInstance, /// <summary>Instance data to pass to the streams owner</summary>
+            System.IntPtr pwfltr, /// <summary>Null-destination</summary>
+            System.IntPtr dwCallback, /// <summary>Call back. Null if not required</summary>
+            System.IntPtr dwInstance, /// <summary>Instance data to pass to the streams owner</summary>
             int fdwOpen /// <summary>One of the ACM_STREAMOPEN_ enumerations</summary>
             );
 
         [DllImport("msacm32")]
         public static extern int acmStreamConvert(
-            int has, /// <summary>Handle to the ACM stream</summary>
+            System.IntPtr has, /// <summary>Handle to the ACM stream</summary>
             System.IntPtr pAsh, /// <summary>Address of the AcmStreamHeader</summary>
             int fdwConvert /// <summary>Combination of ACM_STREAMCONVERTF_ enumerations</summary>
             );
 
         [DllImport("msacm32")]
         public static extern int acmStreamReset(
-            int has, /// <summary>Handle to the ACM stream</summary>
+            System.IntPtr has, /// <summary>Handle to the ACM stream</summary>
             int fdwReset /// <summary>Must be 0</summary>
             );
 
         [DllImport("msacm32")]
         public static extern int acmStreamClose(
-            int has, /// <summary>Handle to the ACM stream</summary>
+            System.IntPtr has, /// <summary>Handle to the ACM stream</summary>
             int fdwClose /// <summary>Must be 0</summary>
             );
 

@@ -176,7 +176,7 @@ namespace AudioConverter.Core
         public static extern int vorbis_encode_setup_managed(IntPtr VorbisInfo, int channels, int samplerate, int max_bitrate,
             int nom_bitrate, int min_bitrate);
         [DllImport(VORBIS_DLL, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-        public static extern int vorbis_encode_setup_managed(IntPtr VorbisInfo, int channels, int samplerate, float base_quality);
+        public static extern int vorbis_encode_setup_vbr(IntPtr VorbisInfo, int channels, int samplerate, float base_quality);
         #endregion
         #endregion
     }

@@ -5,25 +5,26 @@ namespace AudioConverter.Core
     internal static class WinAPI_WinMM
     {
         #region Structures
-        [StructLayout(LayoutKind.Sequential)]
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
         public class MMIOINFO
         {
             public int dwFlags;
             public int fccIOProc;
-            public int pIOProc;
+            public System.IntPtr pIOProc;
             public int wErrorRet;
-            public int htask;
+            public System.IntPtr htask;
             public int cchBuffer;
-            public int pchBuffer;
-            public int pchNext;
-            public int pchEndRead;
-            public int pchEndWrite;
+            public System.IntPtr pchBuffer;
+            public System.IntPtr pchNext;
+            public System.IntPtr pchEndRead;
+            public System.IntPtr pchEndWrite;
             public int lBufOffset;
             public int lDiskOffset;
-            public int[] adwInfo = new int[5];
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 3)]
+            public int[] adwInfo = new int[3];
             public int dwReserved1;
             public int dwReserved2;
-            public int hmmio;
+            public System.IntPtr hmmio;
         }
 
         [StructLayout(LayoutKind.Sequential)]
@@ -71,15 +72,15 @@ namespace AudioConverter.Core
         #region Import
 
         [DllImport("winmm")]
-        public static extern int mmioClose(int hMmio, int uFlags);
+        public static extern int mmioClose(System.IntPtr hMmio, int uFlags);
         [DllImport("winmm", CharSet = CharSet.Ansi)]
-        public static extern int mmioDescend(int hMmio, [MarshalAs(UnmanagedType.LPStruct)] MMCKINFO lpck, [MarshalAs(UnmanagedType.LPStruct)] MMCKINFO lpckParent, int uFlags);
+        public static extern int mmioDescend(System.IntPtr hMmio, [MarshalAs(UnmanagedType.LPStruct)] MMCKINFO lpck, [MarshalAs(UnmanagedType.LPStruct)] MMCKINFO lpckParent, int uFlags);
         [DllImport("winmm", EntryPoint = "mmioDescend", CharSet = CharSet.Ansi)]
-        public static extern int mmioDescendParent(int hMmio, [MarshalAs(UnmanagedType.LPStruct)] MMCKINFO lpck, int x, int uFlags);
+        public static extern int mmioDescendParent(System.IntPtr hMmio, [MarshalAs(UnmanagedType.LPStruct)] MMCKINFO lpck, System.IntPtr x, int uFlags);
         [DllImport("winmm", CharSet = CharSet.Ansi)]
-        public static extern int mmioOpen(string szFileName, [MarshalAs(UnmanagedType.LPStruct)] MMIOINFO lpmmioinfo, int dwOpenFlags);
+        public static extern System.IntPtr mmioOpen(string szFileName, [MarshalAs(UnmanagedType.LPStruct)] MMIOINFO lpmmioinfo, int dwOpenFlags);
         [DllImport("winmm", CharSet = CharSet.Ansi)]
-        public static extern int mmioSeek(int hMmio, int lOffset, int lOrigin);
+        public static extern int mmioSeek(System.IntPtr hMmio, int lOffset, int lOrigin);
         [DllImport("winmm", CharSet = CharSet.Ansi)]
         public static extern int mmioStringToFOURCC(string sz, int uFlags);
         #endregion
