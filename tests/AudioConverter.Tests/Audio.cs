@@ -72,13 +72,14 @@ namespace AudioConverter.Tests
         }
 
         /// <summary>
-        /// Calls the action (Convert, Resume or Cancel) and waits for Done or Error; returns the error message, or null.
+        /// Calls the action (Convert, Resume or Cancel) and waits for Done, Aborted or Error; returns the error message, or null.
         /// </summary>
         public static string Finish(AudioConvert converter, Action action)
         {
             var finished = new ManualResetEventSlim();
             string error = null;
             converter.ConvertDone += (sender, e) => finished.Set();
+            converter.ConvertAborted += () => finished.Set();
             converter.ConvertError += (sender, e) => { error = e.String ?? ""; finished.Set(); };
             action();
             Assert.True(finished.Wait(TimeSpan.FromMinutes(2)), "the conversion did not end");

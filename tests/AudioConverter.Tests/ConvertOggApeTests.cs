@@ -27,6 +27,18 @@ namespace AudioConverter.Tests
             Assert.Equal("vorbis", Audio.Probe(converter.DestinatioFile, "codec_name"));
         }
 
+        [Theory]
+        [InlineData(Format.OGG, Bitrate.bitrate8, "refused.ogg")]
+        [InlineData(Format.APE, Bitrate.bitrate192, "missing/refused.ape")]
+        public void EncoderThatCannotStartRaisesConvertError(Format format, Bitrate bitrate, string destination)
+        {
+            // Vorbis has no setup for 8 kbps at 44.1 kHz; Monkey's Audio can't create a file in a missing folder
+            var converter = new AudioConvert { Format = format, Bitrate = bitrate, DestinatioFile = Audio.TempFile(destination) };
+            converter.SourceFiles.Add(new SourceFile(Audio.Sine(format + "-refused.wav", 1)));
+
+            Assert.Equal("The encoder could not be initialized.", Audio.Convert(converter));
+        }
+
         [Fact]
         public void ConvertsToApe()
         {

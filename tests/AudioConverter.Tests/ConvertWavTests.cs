@@ -2,7 +2,10 @@ using AudioConverter.Lib;
 using NAudio.Wave;
 using Options.Core;
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -32,6 +35,48 @@ namespace AudioConverter.Tests
             Assert.InRange(Audio.Mean(samples, 48000, 2.2, 2.8), 0.19, 0.21);
             Assert.InRange(Audio.Mean(samples, 48000, 3.2, 3.8), 0.29, 0.31);
             Assert.Equal(100, progress);
+        }
+
+        /// <summary>
+        /// Holds what the worker posts until the test runs it, as a busy UI thread does.
+        /// </summary>
+        class QueuedContext : SynchronizationContext
+        {
+            public readonly BlockingCollection<Action> Posted = new BlockingCollection<Action>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                Posted.Add(() => d(state));
+            }
+        }
+
+        [Fact]
+        public void EventsCarryTheStateOfTheirReport()
+        {
+            var converter = new AudioConvert { Format = Format.WAV, DestinatioFile = Audio.TempFile("events.wav") };
+            converter.SourceFiles.Add(new SourceFile(Audio.Sine("events-source.wav", 3)));
+            int starts = 0, dones = 0;
+            var progress = new List<int>();
+            converter.ConvertStart += (sender, e) => starts++;
+            converter.ConvertProgress += (sender, e) => progress.Add(e.Number);
+            converter.ConvertDone += (sender, e) => dones++;
+            var context = new QueuedContext();
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
+            try { converter.Convert(); }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
+
+            // The start report is handled once the worker has gone on to post its progress
+            Action handler = context.Posted.Take();
+            Assert.True(SpinWait.SpinUntil(() => context.Posted.Count > 0, 30000));
+            do
+                handler();
+            while (converter.OperationState != OperationState.Ready && context.Posted.TryTake(out handler, 30000));
+
+            Assert.Equal(1, starts);
+            Assert.Equal(1, dones);
+            Assert.Equal(new[] { 33, 66, 100, 100 }, progress);
+            Audio.WaitReady(converter);
         }
 
         [Theory]

@@ -515,10 +515,11 @@ namespace AudioConverter.Lib
                     encinstance = m_clsEncACM;
                     break;
                 case Format.OGG:
+                    int bitrate = BitrateVal > 0 ? BitrateVal : (int)Bitrate;
                     m_clsEncOGG.Mode = EncoderOGG.OggEncoderMode.Bitrate;
-                    m_clsEncOGG.BitrateMax = ((int)Bitrate) * 1000;
-                    m_clsEncOGG.BitrateMin = ((int)Bitrate) * 1000;
-                    m_clsEncOGG.BitrateNominal = ((int)Bitrate) * 1000;
+                    m_clsEncOGG.BitrateMax = bitrate * 1000;
+                    m_clsEncOGG.BitrateMin = bitrate * 1000;
+                    m_clsEncOGG.BitrateNominal = bitrate * 1000;
                     encinstance = m_clsEncOGG;
                     break;
                 case Format.APE:
@@ -537,6 +538,9 @@ namespace AudioConverter.Lib
         /// </summary>
         private void ConvertACM_APE_OGG()
         {
+            CSCore.IWaveSource source = null;
+            Core.AudioEncoder encinstance = null;
+
             try
             {
                 int trackcount = 0;
@@ -566,7 +570,6 @@ namespace AudioConverter.Lib
                 int bits = (int)Enum.Parse(typeof(Bits), Bits.ToString());
 
                 // Create the codec and decoder streams for input if the input file is a CDA file:
-                CSCore.IWaveSource source;
 
                 if (Path.GetExtension(SourceFiles[0].File) == ".cda")
                     source = new AudioReader.Core.AudioCDReader(SourceFiles[0].File);
@@ -594,9 +597,11 @@ namespace AudioConverter.Lib
 
                 //Create encoder.
 
-                Core.AudioEncoder encinstance = GetEncCls();
+                encinstance = GetEncCls();
 
                 bool bret = encinstance.Init(source.WaveFormat.SampleRate, (short)source.WaveFormat.BitsPerSample, (short)source.WaveFormat.Channels, DestinatioFile, frameTags);
+                if (!bret)
+                    throw new Exception("The encoder could not be initialized.");
 
                 // "End" source to start new list of source.
                 _bStop = false;
@@ -605,7 +610,7 @@ namespace AudioConverter.Lib
                 
                 // Call event handler, report progress worker done.
                 WORKER_STATE = WORKER_STATE_START;
-                backgroundWorker.ReportProgress(0, this);
+                backgroundWorker.ReportProgress(WORKER_STATE, PercentArgs.Copy());
 
                 // "End" source to start new list of source.
                 source.Dispose();
@@ -692,7 +697,7 @@ namespace AudioConverter.Lib
 
                         // Call event handler, report progress worker done.
                         WORKER_STATE = WORKER_STATE_PROGRESS;
-                        backgroundWorker.ReportProgress(0, this);
+                        backgroundWorker.ReportProgress(WORKER_STATE, PercentArgs.Copy());
                     }
 
                     before_total_secs = before_total_secs + (long)source.GetLength().TotalSeconds;
@@ -717,12 +722,12 @@ namespace AudioConverter.Lib
                 {
                     PercentArgs.Number = 100;
                     WORKER_STATE = WORKER_STATE_PROGRESS;
-                    backgroundWorker.ReportProgress(0, this);
+                    backgroundWorker.ReportProgress(WORKER_STATE, PercentArgs.Copy());
                 }
 
-                // Call event handler, report progress worker done.
-                WORKER_STATE = WORKER_STATE_DONE;
-                backgroundWorker.ReportProgress(0, this);
+                // Call event handler, report progress worker done or aborted.
+                WORKER_STATE = _bStop ? WORKER_STATE_ABORTED : WORKER_STATE_DONE;
+                backgroundWorker.ReportProgress(WORKER_STATE, PercentArgs.Copy());
 
                 CurrentTrack = 0;
 
@@ -733,12 +738,15 @@ namespace AudioConverter.Lib
             }
             catch (Exception ex)
             {
+                encinstance?.Close();
+                source?.Dispose();
+
                 MessageArgs.String = ex.Message;
                 MessageArgs.Number = ex.HResult;
 
                 // Call event handler, error occurs.
                 WORKER_STATE = WORKER_STATE_ERROR;
-                backgroundWorker.ReportProgress(0, this);
+                backgroundWorker.ReportProgress(WORKER_STATE, PercentArgs.Copy());
 
                 OperationState = OperationState.Ready;
             }
@@ -749,6 +757,9 @@ namespace AudioConverter.Lib
         /// </summary>
         private void ConvertAAC_MP2_MP3_WMA()
         {
+            CSCore.IWaveSource source = null;
+            MediaFoundationEncoder encinstance = null;
+
             try
             {
                 long total_secs = 0;
@@ -777,7 +788,6 @@ namespace AudioConverter.Lib
                 int bits = (int)Enum.Parse(typeof(Bits), Bits.ToString());
 
                 // Create the codec and decoder streams for input if the input file is a CDA file:
-                CSCore.IWaveSource source;
 
                 if (Path.GetExtension(SourceFiles[0].File) == ".cda")
                     source = new AudioReader.Core.AudioCDReader(SourceFiles[0].File);
@@ -793,7 +803,7 @@ namespace AudioConverter.Lib
                 if (Channels == Channels.channels1)
                     source = source.ToMono();
 
-                MediaFoundationEncoder encinstance = Format == Format.AAC ? MediaFoundationEncoder.CreateAACEncoder(source.WaveFormat, DestinatioFile, bitrate) :
+                encinstance = Format == Format.AAC ? MediaFoundationEncoder.CreateAACEncoder(source.WaveFormat, DestinatioFile, bitrate) :
                                                      Format == Format.MP2 ? MP2Extended.CreateMP2Encoder(source.WaveFormat, DestinatioFile, bitrate) :
                                                      Format == Format.MP3 ? MediaFoundationEncoder.CreateMP3Encoder(source.WaveFormat, DestinatioFile, bitrate) :
                                                      Format == Format.WMA ? MediaFoundationEncoder.CreateWMAEncoder(source.WaveFormat, DestinatioFile, bitrate) : MediaFoundationEncoder.CreateMP3Encoder(source.WaveFormat, DestinatioFile, bitrate);
@@ -804,7 +814,7 @@ namespace AudioConverter.Lib
 
                 // Call event handler, report progress worker done.
                 WORKER_STATE = WORKER_STATE_START;
-                backgroundWorker.ReportProgress(0, this);
+                backgroundWorker.ReportProgress(WORKER_STATE, PercentArgs.Copy());
 
                 // "End" source to start new list of source.
                 source.Dispose();
@@ -891,7 +901,7 @@ namespace AudioConverter.Lib
 
                         // Call event handler, report progress worker done.
                         WORKER_STATE = WORKER_STATE_PROGRESS;
-                        backgroundWorker.ReportProgress(0, this);
+                        backgroundWorker.ReportProgress(WORKER_STATE, PercentArgs.Copy());
                     }
 
                     before_total_secs = before_total_secs + (long)source.GetLength().TotalSeconds;
@@ -916,12 +926,12 @@ namespace AudioConverter.Lib
                 {
                     PercentArgs.Number = 100;
                     WORKER_STATE = WORKER_STATE_PROGRESS;
-                    backgroundWorker.ReportProgress(0, this);
+                    backgroundWorker.ReportProgress(WORKER_STATE, PercentArgs.Copy());
                 }
 
-                // Call event handler, report progress worker done.
-                WORKER_STATE = WORKER_STATE_DONE;
-                backgroundWorker.ReportProgress(0, this);
+                // Call event handler, report progress worker done or aborted.
+                WORKER_STATE = _bStop ? WORKER_STATE_ABORTED : WORKER_STATE_DONE;
+                backgroundWorker.ReportProgress(WORKER_STATE, PercentArgs.Copy());
 
                 CurrentTrack = 0;
 
@@ -932,12 +942,15 @@ namespace AudioConverter.Lib
             }
             catch (Exception ex)
             {
+                encinstance?.Dispose();
+                source?.Dispose();
+
                 MessageArgs.String = ex.Message;
                 MessageArgs.Number = ex.HResult;
 
                 // Call event handler, error occurs.
                 WORKER_STATE = WORKER_STATE_ERROR;
-                backgroundWorker.ReportProgress(0, this);
+                backgroundWorker.ReportProgress(WORKER_STATE, PercentArgs.Copy());
 
                 OperationState = OperationState.Ready;
             }
@@ -948,6 +961,9 @@ namespace AudioConverter.Lib
         /// </summary>
         private void ConvertWAV()
         {
+            CSCore.IWaveSource source = null;
+            WaveWriter encinstance = null;
+
             try
             {
                 long total_secs = 0;
@@ -971,7 +987,6 @@ namespace AudioConverter.Lib
                 int bits = (int)Enum.Parse(typeof(Bits), Bits.ToString());
 
                 // Create the codec and decoder streams for input if the input file is a CDA file:
-                CSCore.IWaveSource source;
 
                 if (Path.GetExtension(SourceFiles[0].File) == ".cda")
                     source = new AudioReader.Core.AudioCDReader(SourceFiles[0].File);
@@ -987,7 +1002,7 @@ namespace AudioConverter.Lib
                 if (Channels == Channels.channels1)
                     source = source.ToMono();
 
-                WaveWriter encinstance = new WaveWriter(DestinatioFile, source.WaveFormat);
+                encinstance = new WaveWriter(DestinatioFile, source.WaveFormat);
 
                 // "End" source to start new list of source.
                 _bStop = false;
@@ -996,7 +1011,7 @@ namespace AudioConverter.Lib
 
                 // Call event handler, report progress worker done.
                 WORKER_STATE = WORKER_STATE_START;
-                backgroundWorker.ReportProgress(0, this);
+                backgroundWorker.ReportProgress(WORKER_STATE, PercentArgs.Copy());
 
                 // "End" source to start new list of source.
                 source.Dispose();
@@ -1083,7 +1098,7 @@ namespace AudioConverter.Lib
 
                         // Call event handler, report progress worker done.
                         WORKER_STATE = WORKER_STATE_PROGRESS;
-                        backgroundWorker.ReportProgress(0, this);
+                        backgroundWorker.ReportProgress(WORKER_STATE, PercentArgs.Copy());
                     }
 
                     before_total_secs = before_total_secs + (long)source.GetLength().TotalSeconds;
@@ -1108,12 +1123,12 @@ namespace AudioConverter.Lib
                 {
                     PercentArgs.Number = 100;
                     WORKER_STATE = WORKER_STATE_PROGRESS;
-                    backgroundWorker.ReportProgress(0, this);
+                    backgroundWorker.ReportProgress(WORKER_STATE, PercentArgs.Copy());
                 }
 
-                // Call event handler, report progress worker done.
-                WORKER_STATE = WORKER_STATE_DONE;
-                backgroundWorker.ReportProgress(0, this);
+                // Call event handler, report progress worker done or aborted.
+                WORKER_STATE = _bStop ? WORKER_STATE_ABORTED : WORKER_STATE_DONE;
+                backgroundWorker.ReportProgress(WORKER_STATE, PercentArgs.Copy());
 
                 CurrentTrack = 0;
 
@@ -1124,12 +1139,15 @@ namespace AudioConverter.Lib
             }
             catch (Exception ex)
             {
+                encinstance?.Dispose();
+                source?.Dispose();
+
                 MessageArgs.String = ex.Message;
                 MessageArgs.Number = ex.HResult;
 
                 // Call event handler, error occurs.
                 WORKER_STATE = WORKER_STATE_ERROR;
-                backgroundWorker.ReportProgress(0, this);
+                backgroundWorker.ReportProgress(WORKER_STATE, PercentArgs.Copy());
 
                 OperationState = OperationState.Ready;
             }
@@ -1173,23 +1191,27 @@ namespace AudioConverter.Lib
         {
             try
             {
-                AudioConvert testbuffer = (AudioConvert)e.UserState;
+                PercentArgs testbuffer = (PercentArgs)e.UserState;
 
-                switch (testbuffer.WORKER_STATE)
+                switch (e.ProgressPercentage)
                 {
                     case WORKER_STATE_START:
                         ConvertStart?.Invoke(this, new EventArgs());
                         break;
                     case WORKER_STATE_PROGRESS:
-                        ConvertProgress?.Invoke(this, testbuffer.PercentArgs);
+                        ConvertProgress?.Invoke(this, testbuffer);
                         break;
                     case WORKER_STATE_DONE:
                         if(OperationState != OperationState.Ready)
                             ConvertDone?.Invoke(this, new EventArgs());
                         OperationState = OperationState.Ready;
                         break;
+                    case WORKER_STATE_ABORTED:
+                        ConvertAborted?.Invoke();
+                        OperationState = OperationState.Ready;
+                        break;
                     case WORKER_STATE_ERROR:
-                        ConvertError?.Invoke(this, testbuffer.MessageArgs);
+                        ConvertError?.Invoke(this, MessageArgs);
                         backgroundWorker.CancelAsync();
                         OperationState = OperationState.Ready;
                         break;

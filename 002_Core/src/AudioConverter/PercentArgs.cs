@@ -16,5 +16,13 @@ namespace AudioConverter.Lib
         /// Index of the source file that is converted.
         /// </summary>
         public int Track { get; set; }
+
+        /// <summary>
+        /// A copy of the progress as it is now, for a report that is handled later.
+        /// </summary>
+        public PercentArgs Copy()
+        {
+            return (PercentArgs)MemberwiseClone();
+        }
     }
 }
