@@ -112,7 +112,6 @@ namespace AudioConverter.Core
             g_sTag = sTag;
             g_sFormat = sFormat;
             g_bFouned = false;
-            g_Bytes = null;
             var cDE = new cbdel_acmDriverEnumCallback(acmDriverEnumCallback);
             if (acmDriverEnum(cDE, IntPtr.Zero, 0) == 0 && g_bFouned)
                 return true;
