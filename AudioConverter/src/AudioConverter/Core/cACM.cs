@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using System.Text;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -33,7 +32,7 @@ namespace AudioConverter.Core
 
         public static string g_sRetNameTag;
         public static int g_lRetTag;
-        public static bool g_bFouned;
+        public static bool g_bFound;
 
         public WinAPI_WinMM.WaveFormatEx g_wfxOut;
 
@@ -101,7 +100,7 @@ namespace AudioConverter.Core
         public static Dictionary<string, List<string>> acmTags = new Dictionary<string, List<string>>();
         public static ACM_FORMATENUMF ACMFormat
         {
-            get { var value = l_ACMFormat; return value; }
+            get { return l_ACMFormat; }
             set { l_ACMFormat = value; }
         }
 
@@ -111,19 +110,19 @@ namespace AudioConverter.Core
             codecs.count = 0;
             g_sTag = sTag;
             g_sFormat = sFormat;
-            g_bFouned = false;
-            var cDE = new cbdel_acmDriverEnumCallback(acmDriverEnumCallback);
-            if (acmDriverEnum(cDE, IntPtr.Zero, 0) == 0 && g_bFouned)
+            g_bFound = false;
+            var DriverEnum = new cbdel_acmDriverEnumCallback(acmDriverEnumCallback);
+            if (acmDriverEnum(DriverEnum, IntPtr.Zero, 0) == 0 && g_bFound)
                 return true;
             return false;
         }
         public static bool ACMEnumCodecs()
         {
             acmTags.Clear();
-            var cDE = new cbdel_acmDriverEnumCallback(acmDriverEnumCallback);
+            var DriverEnum = new cbdel_acmDriverEnumCallback(acmDriverEnumCallback);
             codecs.drivers = new ACM_Driver[1];
             codecs.count = 0;
-            if (acmDriverEnum(cDE, IntPtr.Zero, 0) == 0)
+            if (acmDriverEnum(DriverEnum, IntPtr.Zero, 0) == 0)
             {
                 return true;
             }
@@ -140,9 +139,8 @@ namespace AudioConverter.Core
             add.cbStruct = Marshal.SizeOf(add) + 1;
             if (acmDriverDetails(haid, ref add, 0) == 0)
             {
-                var argcodecs6 = codecs;
-                argcodecs6.drivers[argcodecs6.count].haid = haid;
-                argcodecs6.drivers[argcodecs6.count].detail = add;
+                codecs.drivers[codecs.count].haid = haid;
+                codecs.drivers[codecs.count].detail = add;
             }
             if (acmDriverOpen(ref had, haid, 0) == 0)
             {
@@ -153,10 +151,10 @@ namespace AudioConverter.Core
                 acmDriverClose(had, 0);
             }
             codecs.count = Convert.ToInt16(codecs.count + 1);
-            var argnewArray6 = codecs.drivers;
+            var oldDrivers = codecs.drivers;
             codecs.drivers = new ACM_Driver[codecs.count + 1];
-            if (argnewArray6 != null)
-                Array.Copy(argnewArray6, codecs.drivers, Math.Min(codecs.count + 1, argnewArray6.Length));
+            if (oldDrivers != null)
+                Array.Copy(oldDrivers, codecs.drivers, Math.Min(codecs.count + 1, oldDrivers.Length));
             return 1;
         }
         public static T PtrToStructure<T>(IntPtr pointer)
@@ -168,41 +166,40 @@ namespace AudioConverter.Core
         {
             if (pafd.getFormatDetails().FormatTag != dwInstance.ToInt32())
                 return 1;
-            var argcodecs = codecs;
-            ref var argdrivers = ref argcodecs.drivers[argcodecs.count];
-            ref var argTags = ref argdrivers.Tags[argdrivers.TagCount];
-            var argnewArray = argTags.formats;
-            argTags.formats = new ACM_Format[argTags.formatcount + 1];
-            if (argnewArray != null)
-                Array.Copy(argnewArray, argTags.formats, Math.Min(argTags.formatcount + 1, argnewArray.Length));
-            argTags.formats[argTags.formatcount].detail = pafd;
-            if (!acmTags.ContainsKey(argTags.detail.szFormatTag))
-                acmTags.Add(argTags.detail.szFormatTag, new List<string>());
-            acmTags[argTags.detail.szFormatTag].Add(pafd.szFormat);
+            ref var driver = ref codecs.drivers[codecs.count];
+            ref var tag = ref driver.Tags[driver.TagCount];
+            var oldFormats = tag.formats;
+            tag.formats = new ACM_Format[tag.formatcount + 1];
+            if (oldFormats != null)
+                Array.Copy(oldFormats, tag.formats, Math.Min(tag.formatcount + 1, oldFormats.Length));
+            tag.formats[tag.formatcount].detail = pafd;
+            if (!acmTags.ContainsKey(tag.detail.szFormatTag))
+                acmTags.Add(tag.detail.szFormatTag, new List<string>());
+            acmTags[tag.detail.szFormatTag].Add(pafd.szFormat);
 
-            if (g_sTag != "" & g_sFormat != "" && argTags.detail.szFormatTag == g_sTag & !g_bFouned && pafd.szFormat == g_sFormat)
+            if (g_sTag != "" & g_sFormat != "" && tag.detail.szFormatTag == g_sTag & !g_bFound && pafd.szFormat == g_sFormat)
             {
                 g_Bytes = new byte[pafd.cbwfx + 1];
                 Marshal.Copy(pafd.pwfx, g_Bytes, 0, pafd.cbwfx);
-                g_bFouned = true;
+                g_bFound = true;
             }
-            ref var argTAcmFormat = ref argTags.formats[argTags.formatcount];
-            argTAcmFormat.detail = pafd;
-            argTAcmFormat.detail.szFormat = pafd.szFormat;
+            ref var format = ref tag.formats[tag.formatcount];
+            format.detail = pafd;
+            format.detail.szFormat = pafd.szFormat;
             g_lSize = pafd.cbwfx;
-            argTAcmFormat.g_Bytes = new byte[pafd.cbwfx + 1];
-            Marshal.Copy(pafd.pwfx, argTAcmFormat.g_Bytes, 0, pafd.cbwfx);
-            argTags.formatcount = Convert.ToInt16(argTags.formatcount + 1);
+            format.g_Bytes = new byte[pafd.cbwfx + 1];
+            Marshal.Copy(pafd.pwfx, format.g_Bytes, 0, pafd.cbwfx);
+            tag.formatcount = Convert.ToInt16(tag.formatcount + 1);
             return 1;
         }
         public static int acmFormatTagEnumCallback(IntPtr haid, ref TACMFORMATTAGDETAILS pafd, IntPtr dwInstance, int fdwSupport)
         {
             TACMFORMATDETAILS afd = new TACMFORMATDETAILS();
             long pMetric = 0;
-            var argarr = codecs.drivers[codecs.count].Tags;
+            var oldTags = codecs.drivers[codecs.count].Tags;
             codecs.drivers[codecs.count].Tags = new ACM_FormatTag[codecs.drivers[codecs.count].TagCount + 1];
-            if (argarr != null)
-                Array.Copy(argarr, codecs.drivers[codecs.count].Tags, Math.Min(codecs.drivers[codecs.count].TagCount + 1, argarr.Length));
+            if (oldTags != null)
+                Array.Copy(oldTags, codecs.drivers[codecs.count].Tags, Math.Min(codecs.drivers[codecs.count].TagCount + 1, oldTags.Length));
             codecs.drivers[codecs.count].Tags[codecs.drivers[codecs.count].TagCount].detail = pafd;
             l_udtWFX.wFormatTag = Convert.ToInt16(g_wFormatTag);
             l_udtWFX.nSamplesPerSec = g_nSamplesPerSec;
@@ -214,11 +211,10 @@ namespace AudioConverter.Core
             IntPtr wfx = Marshal.AllocHGlobal(Convert.ToInt32(pMetric + 1L));
             Marshal.StructureToPtr(l_udtWFX, wfx, false);
             afd.cbStruct = Marshal.SizeOf(afd);
-            afd.dwFormatTag = 1; // WAVE_FORMAT_PCM;
+            afd.dwFormatTag = WinAPI_WinMM.WAVE_FORMAT_PCM;
             afd.cbwfx = Convert.ToInt32(pMetric);
             afd.fdwSupport = 0;
             afd.pwfx = wfx;
-            TACMFORMATDETAILS afd2 = new TACMFORMATDETAILS();
             var FormatEnum = new cbdel_acmFormatEnumCallback(acmFormatEnumCallback);
             ret = acmFormatEnum(codecs.drivers[codecs.count].handle, ref afd, FormatEnum, (IntPtr)pafd.dwFormatTag, ACMFormat);
             Marshal.FreeHGlobal(wfx);
@@ -229,35 +225,33 @@ namespace AudioConverter.Core
         }
         public static int SelectFormat(int samplerate, short channels, short bitspersample, int hwndOwner = 0, string Title = "WAV Format")
         {
-            MMWAVEFORMATEX ch2mWFX = new MMWAVEFORMATEX();
-            TACMFORMATCHOOSE ch2mAFC = new TACMFORMATCHOOSE();
+            MMWAVEFORMATEX wfx = new MMWAVEFORMATEX();
+            TACMFORMATCHOOSE formatChoose = new TACMFORMATCHOOSE();
             byte[] wfxBuffer = new byte[WFXSize];
-            var ch2mTitle = Encoding.Unicode.GetBytes(Title + "\0");
             if (samplerate == 0)
                 samplerate = 44100;
             if (channels == 0)
                 channels = 2;
             if (bitspersample == 0)
                 bitspersample = 16;
-            ch2mWFX.nSamplesPerSec = samplerate;
-            ch2mWFX.nChannels = channels;
-            ch2mWFX.wBitsPerSample = bitspersample;
-            ch2mWFX.wFormatTag = 1;
-            ch2mWFX.nBlockAlign = Convert.ToInt16(ch2mWFX.nChannels * (ch2mWFX.wBitsPerSample / 8.0D));
-            ch2mWFX.nAvgBytesPerSec = ch2mWFX.nSamplesPerSec * ch2mWFX.nBlockAlign;
-            IntPtr pwfxEnum = Marshal.AllocHGlobal(Marshal.SizeOf(ch2mWFX));
+            wfx.nSamplesPerSec = samplerate;
+            wfx.nChannels = channels;
+            wfx.wBitsPerSample = bitspersample;
+            wfx.wFormatTag = WinAPI_WinMM.WAVE_FORMAT_PCM;
+            wfx.nBlockAlign = Convert.ToInt16(wfx.nChannels * (wfx.wBitsPerSample / 8.0D));
+            wfx.nAvgBytesPerSec = wfx.nSamplesPerSec * wfx.nBlockAlign;
+            IntPtr pwfxEnum = Marshal.AllocHGlobal(Marshal.SizeOf(wfx));
             IntPtr pwfx = Marshal.AllocHGlobal(WFXSize);
-            Marshal.StructureToPtr(ch2mWFX, pwfxEnum, false);
-            Marshal.StructureToPtr(ch2mWFX, pwfx, false);
-            TACMFORMATCHOOSE ch2mAFC1 = ch2mAFC;
-            ch2mAFC1.cbStruct = Marshal.SizeOf(ch2mAFC);
-            ch2mAFC1.hwndOwner = hwndOwner;
-            ch2mAFC1.pwfx = pwfx;
-            ch2mAFC1.cbwfx = WFXSize;
-            ch2mAFC1.pwfxEnum = pwfxEnum;
-            ch2mAFC1.fdwEnum = ACM_FORMATENUMF.ACM_FORMATENUMF_CONVERT;
-            ch2mAFC1.pszTitle = Title;
-            int result = acmFormatChoose(ref ch2mAFC1);
+            Marshal.StructureToPtr(wfx, pwfxEnum, false);
+            Marshal.StructureToPtr(wfx, pwfx, false);
+            formatChoose.cbStruct = Marshal.SizeOf(formatChoose);
+            formatChoose.hwndOwner = hwndOwner;
+            formatChoose.pwfx = pwfx;
+            formatChoose.cbwfx = WFXSize;
+            formatChoose.pwfxEnum = pwfxEnum;
+            formatChoose.fdwEnum = ACM_FORMATENUMF.ACM_FORMATENUMF_CONVERT;
+            formatChoose.pszTitle = Title;
+            int result = acmFormatChoose(ref formatChoose);
             // The chosen format (WAVEFORMATEX and its cbSize extra bytes) is the one the ACM encoder takes, as GetWFX keeps it
             if (result == 0)
             {
