@@ -500,31 +500,31 @@ namespace AudioConverter.Lib
         /// <returns></returns>
         private Core.AudioEncoder GetEncCls()
         {
-            EncoderOGG m_clsEncOGG = new EncoderOGG();
-            EncoderAPE m_clsEncAPE = new EncoderAPE();
-            EncoderACM m_clsEncACM = new EncoderACM();
+            EncoderOGG encOGG = new EncoderOGG();
+            EncoderAPE encAPE = new EncoderAPE();
+            EncoderACM encACM = new EncoderACM();
 
-            Core.AudioEncoder encinstance = m_clsEncACM;
+            Core.AudioEncoder encinstance = encACM;
 
             switch (Format)
             {
                 case Format.ACM:
                     if (cACM.acmTags.Count == 0)
-                        GetACMTags(ACM_FORMAT.ACM_FORMATENUMF_CONVERT, 1, (int)Samplerate, (short)Channels, (short)Bits);
+                        GetACMTags(ACM_FORMAT.ACM_FORMATENUMF_CONVERT, WinAPI_WinMM.WAVE_FORMAT_PCM, (int)Samplerate, (short)Channels, (short)Bits);
                     cACM.GetWFX(ACMTag, ACMFormat);
-                    encinstance = m_clsEncACM;
+                    encinstance = encACM;
                     break;
                 case Format.OGG:
                     int bitrate = BitrateVal > 0 ? BitrateVal : (int)Bitrate;
-                    m_clsEncOGG.Mode = EncoderOGG.OggEncoderMode.Bitrate;
-                    m_clsEncOGG.BitrateMax = bitrate * 1000;
-                    m_clsEncOGG.BitrateMin = bitrate * 1000;
-                    m_clsEncOGG.BitrateNominal = bitrate * 1000;
-                    encinstance = m_clsEncOGG;
+                    encOGG.Mode = EncoderOGG.OggEncoderMode.Bitrate;
+                    encOGG.BitrateMax = bitrate * 1000;
+                    encOGG.BitrateMin = bitrate * 1000;
+                    encOGG.BitrateNominal = bitrate * 1000;
+                    encinstance = encOGG;
                     break;
                 case Format.APE:
-                    m_clsEncAPE.CompressionLevel = EncoderAPE.APE_COMPRESSION_LEVELS.COMPRESSION_LEVEL_NORMAL;
-                    encinstance = m_clsEncAPE;
+                    encAPE.CompressionLevel = EncoderAPE.APE_COMPRESSION_LEVELS.COMPRESSION_LEVEL_NORMAL;
+                    encinstance = encAPE;
                     break;
                 default:
                     break;
@@ -552,22 +552,12 @@ namespace AudioConverter.Lib
                 foreach (SourceFile entry in SourceFiles)
                     total_secs = total_secs + (long)entry.To.TotalSeconds;
 
-                bLimitReached = false;
-
-                // Test suitability for bitrate and samplerate.
-                int bitrate;
-                if (BitrateVal > 0)
-                    bitrate = BitrateVal;
-                else
-                    bitrate = (int)Enum.Parse(typeof(Bitrate), Bitrate.ToString());
-
+                // Test suitability for samplerate.
                 int samplerate;
                 if (SamplerateVal > 0)
                     samplerate = SamplerateVal;
                 else
-                    samplerate = (int)Enum.Parse(typeof(Samplerate), Samplerate.ToString());
-
-                int bits = (int)Enum.Parse(typeof(Bits), Bits.ToString());
+                    samplerate = (int)Samplerate;
 
                 // Create the codec and decoder streams for input if the input file is a CDA file:
 
@@ -622,7 +612,7 @@ namespace AudioConverter.Lib
                 {
                     OperationState = OperationState.Running;
 
-                    TimeSpan seekability = TimeSpan.FromSeconds(0);
+                    TimeSpan length = TimeSpan.Zero;
 
                     // Create the codec and decoder streams for input if the input file is a CDA file:
                     
@@ -631,23 +621,23 @@ namespace AudioConverter.Lib
                     {
                         source = new AudioReader.Core.AudioCDReader(entry.File);
                         Console.WriteLine(source.GetLength().TotalSeconds);
-                        seekability = source.GetLength();
+                        length = source.GetLength();
                     }
                     else if (DecodeMode == DecodeMode.FFMpeg)
                     {
                         source = new FfmpegDecoder(entry.File);
-                        seekability = source.GetLength();
+                        length = source.GetLength();
                     }
                     else
                     {
                         source = CodecFactory.Instance.GetCodec(entry.File);
-                        seekability = source.GetLength();
+                        length = source.GetLength();
                     }
 
 
-                    if (entry.To == TimeSpan.FromSeconds(0))
+                    if (entry.To == TimeSpan.Zero)
                     {
-                        entry.To = seekability;
+                        entry.To = length;
 
                         total_secs = total_secs + (long)entry.To.TotalSeconds;
                     }
@@ -683,8 +673,8 @@ namespace AudioConverter.Lib
 
                         OperationState = OperationState.Running;
 
-                        if (entry.To != TimeSpan.FromSeconds(0))
-                            if (TimeSpan.Compare(source.GetPosition(), entry.To) == 1 || TimeSpan.Compare(source.GetPosition(), entry.To) == 0)
+                        if (entry.To != TimeSpan.Zero)
+                            if (source.GetPosition() >= entry.To)
                                 bLimitReached = true;
 
                         encinstance.Encode(buffer, read, ref trackcount);
@@ -770,22 +760,18 @@ namespace AudioConverter.Lib
                 foreach (var entry in SourceFiles)
                     total_secs = total_secs + (long)entry.To.TotalSeconds;
 
-                bLimitReached = false;
-
                 // Test suitability for bitrate and samplerate.
                 int bitrate;
                 if (BitrateVal > 0)
                     bitrate = BitrateVal;
                 else
-                    bitrate = (int)Enum.Parse(typeof(Bitrate), Bitrate.ToString());
+                    bitrate = (int)Bitrate;
 
                 int samplerate;
                 if (SamplerateVal > 0)
                     samplerate = SamplerateVal;
                 else
-                    samplerate = (int)Enum.Parse(typeof(Samplerate), Samplerate.ToString());
-
-                int bits = (int)Enum.Parse(typeof(Bits), Bits.ToString());
+                    samplerate = (int)Samplerate;
 
                 // Create the codec and decoder streams for input if the input file is a CDA file:
 
@@ -826,7 +812,7 @@ namespace AudioConverter.Lib
                 {
                     OperationState = OperationState.Running;
 
-                    TimeSpan seekability = TimeSpan.FromSeconds(0);
+                    TimeSpan length = TimeSpan.Zero;
 
                     // Create the codec and decoder streams for input if the input file is a CDA file:
 
@@ -835,23 +821,23 @@ namespace AudioConverter.Lib
                     {
                         source = new AudioReader.Core.AudioCDReader(entry.File);
                         Console.WriteLine(source.GetLength().TotalSeconds);
-                        seekability = source.GetLength();
+                        length = source.GetLength();
                     }
                     else if (DecodeMode == DecodeMode.FFMpeg)
                     {
                         source = new FfmpegDecoder(entry.File);
-                        seekability = source.GetLength();
+                        length = source.GetLength();
                     }
                     else
                     {
                         source = CodecFactory.Instance.GetCodec(entry.File);
-                        seekability = source.GetLength();
+                        length = source.GetLength();
                     }
 
 
-                    if (entry.To == TimeSpan.FromSeconds(0))
+                    if (entry.To == TimeSpan.Zero)
                     {
-                        entry.To = seekability;
+                        entry.To = length;
 
                         total_secs = total_secs + (long)entry.To.TotalSeconds;
                     }
@@ -887,8 +873,8 @@ namespace AudioConverter.Lib
 
                         OperationState = OperationState.Running;
 
-                        if (entry.To != TimeSpan.FromSeconds(0))
-                            if (TimeSpan.Compare(source.GetPosition(), entry.To) == 1 || TimeSpan.Compare(source.GetPosition(), entry.To) == 0)
+                        if (entry.To != TimeSpan.Zero)
+                            if (source.GetPosition() >= entry.To)
                                 bLimitReached = true;
 
                         encinstance.Write(buffer, 0, read);
@@ -974,17 +960,15 @@ namespace AudioConverter.Lib
                 foreach (var entry in SourceFiles)
                     total_secs = total_secs + (long)entry.To.TotalSeconds;
 
-                bLimitReached = false;
-
                 // Test suitability for bitrate and samplerate.
 
                 int samplerate;
                 if (SamplerateVal > 0)
                     samplerate = SamplerateVal;
                 else
-                    samplerate = (int)Enum.Parse(typeof(Samplerate), Samplerate.ToString());
+                    samplerate = (int)Samplerate;
 
-                int bits = (int)Enum.Parse(typeof(Bits), Bits.ToString());
+                int bits = (int)Bits;
 
                 // Create the codec and decoder streams for input if the input file is a CDA file:
 
@@ -1023,7 +1007,7 @@ namespace AudioConverter.Lib
                 {
                     OperationState = OperationState.Running;
 
-                    TimeSpan seekability = TimeSpan.FromSeconds(0);
+                    TimeSpan length = TimeSpan.Zero;
 
                     // Create the codec and decoder streams for input if the input file is a CDA file:
 
@@ -1032,23 +1016,23 @@ namespace AudioConverter.Lib
                     {
                         source = new AudioReader.Core.AudioCDReader(entry.File);
                         Console.WriteLine(source.GetLength().TotalSeconds);
-                        seekability = source.GetLength();
+                        length = source.GetLength();
                     }
                     else if (DecodeMode == DecodeMode.FFMpeg)
                     {
                         source = new FfmpegDecoder(entry.File);
-                        seekability = source.GetLength();
+                        length = source.GetLength();
                     }
                     else
                     {
                         source = CodecFactory.Instance.GetCodec(entry.File);
-                        seekability = source.GetLength();
+                        length = source.GetLength();
                     }
 
 
-                    if (entry.To == TimeSpan.FromSeconds(0))
+                    if (entry.To == TimeSpan.Zero)
                     {
-                        entry.To = seekability;
+                        entry.To = length;
 
                         total_secs = total_secs + (long)entry.To.TotalSeconds;
                     }
@@ -1084,8 +1068,8 @@ namespace AudioConverter.Lib
 
                         OperationState = OperationState.Running;
 
-                        if (entry.To != TimeSpan.FromSeconds(0))
-                            if (TimeSpan.Compare(source.GetPosition(), entry.To) == 1 || TimeSpan.Compare(source.GetPosition(), entry.To) == 0)
+                        if (entry.To != TimeSpan.Zero)
+                            if (source.GetPosition() >= entry.To)
                                 bLimitReached = true;
 
                         encinstance.Write(buffer, 0, read);
@@ -1191,7 +1175,7 @@ namespace AudioConverter.Lib
         {
             try
             {
-                PercentArgs testbuffer = (PercentArgs)e.UserState;
+                PercentArgs progress = (PercentArgs)e.UserState;
 
                 switch (e.ProgressPercentage)
                 {
@@ -1199,7 +1183,7 @@ namespace AudioConverter.Lib
                         ConvertStart?.Invoke(this, new EventArgs());
                         break;
                     case WORKER_STATE_PROGRESS:
-                        ConvertProgress?.Invoke(this, testbuffer);
+                        ConvertProgress?.Invoke(this, progress);
                         break;
                     case WORKER_STATE_DONE:
                         if(OperationState != OperationState.Ready)
@@ -1237,7 +1221,7 @@ namespace AudioConverter.Lib
         #endregion
 
 
-        #region "Public mathods"
+        #region "Public methods"
 
         /// <summary>
         /// Tests the wrapping of the source file to select Codec or FFMpeg decoder.
@@ -1488,7 +1472,7 @@ namespace AudioConverter.Lib
         {
             try
             {
-                TimeSpan seekability = TimeSpan.FromSeconds(0);
+                TimeSpan length = TimeSpan.Zero;
 
                 // Create the codec and decoder streams for input if the input file is a CDA file:
                 CSCore.IWaveSource source;
@@ -1497,20 +1481,20 @@ namespace AudioConverter.Lib
                 {
                     source = new AudioReader.Core.AudioCDReader(SourceFile);
                     Console.WriteLine(source.GetLength().TotalSeconds);
-                    seekability = source.GetLength();
+                    length = source.GetLength();
                 }
                 else if (DecodeMode == DecodeMode.FFMpeg)
                 {
                     source = new FfmpegDecoder(SourceFile);
-                    seekability = source.GetLength();
+                    length = source.GetLength();
                 }
                 else
                 {
                     source = CodecFactory.Instance.GetCodec(SourceFile);
-                    seekability = source.GetLength();
+                    length = source.GetLength();
                 }
 
-                FileProperties.Length = seekability;
+                FileProperties.Length = length;
 
                 if (Path.GetExtension(SourceFile) == ".cda")
                 {
@@ -1595,7 +1579,7 @@ namespace AudioConverter.Lib
         /// <param name="multimedia_file"></param>
         private bool OpenID3Tags(string multimedia_file)
         {
-            TagLib.File libmfileinfo;
+            TagLib.File tagFile;
 
             try
             {
@@ -1605,49 +1589,49 @@ namespace AudioConverter.Lib
                 TagPerformers.Clear();
                 TagGenres.Clear();
                 FileNameID3Tags = multimedia_file;
-                libmfileinfo = TagLib.File.Create(multimedia_file);
-                TagTitle = libmfileinfo.Tag.Title;
-                TagAlbum = libmfileinfo.Tag.Album;
-                TagYear = libmfileinfo.Tag.Year.ToString();
-                TagComment = libmfileinfo.Tag.Comment;
-                TagCopyright = libmfileinfo.Tag.Copyright;
-                TagLyrics = libmfileinfo.Tag.Lyrics;
-                TagTrack = libmfileinfo.Tag.Track;
+                tagFile = TagLib.File.Create(multimedia_file);
+                TagTitle = tagFile.Tag.Title;
+                TagAlbum = tagFile.Tag.Album;
+                TagYear = tagFile.Tag.Year.ToString();
+                TagComment = tagFile.Tag.Comment;
+                TagCopyright = tagFile.Tag.Copyright;
+                TagLyrics = tagFile.Tag.Lyrics;
+                TagTrack = tagFile.Tag.Track;
 
-                if (libmfileinfo.Tag.Composers.Count() > 0)
+                if (tagFile.Tag.Composers.Count() > 0)
                 {
-                    for (int i = 0; i < libmfileinfo.Tag.Composers.Count(); i++)
-                        TagComposers.Add(libmfileinfo.Tag.Composers[i].ToString());
+                    for (int i = 0; i < tagFile.Tag.Composers.Count(); i++)
+                        TagComposers.Add(tagFile.Tag.Composers[i].ToString());
                 }
 
-                if (libmfileinfo.Tag.Artists.Count() > 0)
+                if (tagFile.Tag.Artists.Count() > 0)
                 {
-                    for (int i = 0; i < libmfileinfo.Tag.Artists.Count(); i++)
-                        TagArtists.Add(libmfileinfo.Tag.Artists[i].ToString());
+                    for (int i = 0; i < tagFile.Tag.Artists.Count(); i++)
+                        TagArtists.Add(tagFile.Tag.Artists[i].ToString());
                 }
 
-                if (libmfileinfo.Tag.Performers.Count() > 0)
+                if (tagFile.Tag.Performers.Count() > 0)
                 {
-                    for (int i = 0; i < libmfileinfo.Tag.Performers.Count(); i++)
-                        TagPerformers.Add(libmfileinfo.Tag.Performers[i].ToString());
+                    for (int i = 0; i < tagFile.Tag.Performers.Count(); i++)
+                        TagPerformers.Add(tagFile.Tag.Performers[i].ToString());
                 }
 
-                if (libmfileinfo.Tag.Genres.Count() > 0)
+                if (tagFile.Tag.Genres.Count() > 0)
                 {
-                    for (int i = 0; i < libmfileinfo.Tag.Genres.Count(); i++)
-                        TagGenres.Add(libmfileinfo.Tag.Genres[i].ToString());
+                    for (int i = 0; i < tagFile.Tag.Genres.Count(); i++)
+                        TagGenres.Add(tagFile.Tag.Genres[i].ToString());
                 }
 
-                if (libmfileinfo.Tag.Pictures.Count() > 0)
+                if (tagFile.Tag.Pictures.Count() > 0)
                 {
-                    for (int i = 0; i < libmfileinfo.Tag.Pictures.Count(); i++)
+                    for (int i = 0; i < tagFile.Tag.Pictures.Count(); i++)
                     {
-                        byte[] image_buffer = libmfileinfo.Tag.Pictures[i].Data.Data;
-                        TagImages.Add(new ImageTag(Image.FromStream(new MemoryStream(image_buffer)), libmfileinfo.Tag.Pictures[i].MimeType, libmfileinfo.Tag.Pictures[i].Description, libmfileinfo.Tag.Pictures[i].Type));
+                        byte[] image_buffer = tagFile.Tag.Pictures[i].Data.Data;
+                        TagImages.Add(new ImageTag(Image.FromStream(new MemoryStream(image_buffer)), tagFile.Tag.Pictures[i].MimeType, tagFile.Tag.Pictures[i].Description, tagFile.Tag.Pictures[i].Type));
                     }
                 }
 
-                TagLib.Tag tag = libmfileinfo.GetTag(TagLib.TagTypes.Id3v2);
+                TagLib.Tag tag = tagFile.GetTag(TagLib.TagTypes.Id3v2);
                 PopularimeterFrame frame = PopularimeterFrame.Get((TagLib.Id3v2.Tag)tag, RatingUser, true);
                 TagRating = frame.Rating;
             }
@@ -1657,8 +1641,8 @@ namespace AudioConverter.Lib
                 return false;
             }
 
-            libmfileinfo.Dispose();
-            libmfileinfo = null;
+            tagFile.Dispose();
+            tagFile = null;
 
             return true;
         }
@@ -1668,22 +1652,21 @@ namespace AudioConverter.Lib
         /// </summary>
         public void SetID3Tags(string DestFile)
         {
-            TagLib.File libmfileinfo = TagLib.File.Create(DestFile);
-            string comment = TagComment;
-            libmfileinfo.Tag.Title = TagTitle;
-            libmfileinfo.Tag.Album = TagAlbum;
-            libmfileinfo.Tag.Comment = comment;
-            libmfileinfo.Tag.Copyright = TagCopyright;
-            libmfileinfo.Tag.Lyrics = TagLyrics;
-            libmfileinfo.Tag.Track = TagTrack;
-            libmfileinfo.Tag.Performers = TagPerformers.ToArray();
-            libmfileinfo.Tag.Artists = TagArtists.ToArray();
-            libmfileinfo.Tag.Genres = TagGenres.ToArray();
-            libmfileinfo.Tag.Composers = TagComposers.ToArray();
+            TagLib.File tagFile = TagLib.File.Create(DestFile);
+            tagFile.Tag.Title = TagTitle;
+            tagFile.Tag.Album = TagAlbum;
+            tagFile.Tag.Comment = TagComment;
+            tagFile.Tag.Copyright = TagCopyright;
+            tagFile.Tag.Lyrics = TagLyrics;
+            tagFile.Tag.Track = TagTrack;
+            tagFile.Tag.Performers = TagPerformers.ToArray();
+            tagFile.Tag.Artists = TagArtists.ToArray();
+            tagFile.Tag.Genres = TagGenres.ToArray();
+            tagFile.Tag.Composers = TagComposers.ToArray();
 
             try
             {
-                libmfileinfo.Tag.Year = (uint)int.Parse(TagYear);
+                tagFile.Tag.Year = (uint)int.Parse(TagYear);
             }catch { }
 
             Picture[] pictures = new Picture[TagImages.Count()];
@@ -1691,7 +1674,6 @@ namespace AudioConverter.Lib
             foreach (var image in TagImages)
             {
                 var picture = new TagLib.Picture();
-                var pic_img = image.Image;
                 var format = System.Drawing.Imaging.ImageFormat.Jpeg;
 
                 if (image.Mine_Type == "image/png")
@@ -1701,7 +1683,7 @@ namespace AudioConverter.Lib
                 picture.Description = image.Description;
                 picture.MimeType = image.Mine_Type;
                 MemoryStream stm = new MemoryStream();
-                pic_img.Save(stm, format);
+                image.Image.Save(stm, format);
                 stm.Position = 0;
                 picture.Data = TagLib.ByteVector.FromStream(stm);
                 pictures[img] = picture;
@@ -1712,24 +1694,24 @@ namespace AudioConverter.Lib
 
             try
             {
-                libmfileinfo.Tag.Pictures = pictures.ToArray();
+                tagFile.Tag.Pictures = pictures.ToArray();
 
                 TagLib.Id3v2.Tag.DefaultVersion = 3;
                 TagLib.Id3v2.Tag.ForceDefaultVersion = true;
-                TagLib.Tag tag = libmfileinfo.GetTag(TagLib.TagTypes.Id3v2);
+                TagLib.Tag tag = tagFile.GetTag(TagLib.TagTypes.Id3v2);
                 var frame = TagLib.Id3v2.PopularimeterFrame.Get((TagLib.Id3v2.Tag)tag, RatingUser, true);
                 frame.Rating = (byte)TagRating;
             }
             catch(Exception ex) { Console.WriteLine(ex.Message); }
 
-            libmfileinfo.Save();
+            tagFile.Save();
         }
 
         public System.Drawing.Image AddImageFromFile(string image_file, string comment = "torsavan.example", ImageType image_type = ImageType.FrontCover)
         {
             System.Drawing.Image NewImage = System.Drawing.Image.FromFile(image_file);
-            string _mine = CSID3Tags.Core.Core.GetMineType(NewImage);
-            ImageTag image_tag = new ImageTag(NewImage, _mine, comment, image_type);
+            string mimeType = CSID3Tags.Core.Core.GetMineType(NewImage);
+            ImageTag image_tag = new ImageTag(NewImage, mimeType, comment, image_type);
             TagImages.Add(image_tag);
             return NewImage;
         }
@@ -1806,19 +1788,19 @@ namespace AudioConverter.Lib
         /// <returns></returns>
         public string GetEnumValue(Enum value)
         {
-            var attributes = value.GetType().GetMember(value.ToString()).FirstOrDefault();
-            if (attributes == null)
+            var member = value.GetType().GetMember(value.ToString()).FirstOrDefault();
+            if (member == null)
             {
                 return null;
             }
 
-            var attribute = attributes.GetCustomAttribute<System.ComponentModel.DescriptionAttribute>();
+            var attribute = member.GetCustomAttribute<System.ComponentModel.DescriptionAttribute>();
 
             return attribute != null ? attribute.Description : null;
         }
 
         /// <summary>
-        /// Converts a string to a enum fale.
+        /// Converts a string to a enum value.
         /// </summary>
         /// <typeparam name="T"></typeparam>
         /// <param name="str"></param>
