@@ -22,11 +22,11 @@ namespace AudioConverter.Core
             get { return "ACMCFG " + (cACM.g_Bytes == null ? "" : Convert.ToBase64String(cACM.g_Bytes)); }
             set
             {
-                var params_Renamed = value.Split(' ');
+                var parameters = value.Split(' ');
 
-                if (params_Renamed[0] != "ACMCFG") System.Diagnostics.Debugger.Break();
+                if (parameters[0] != "ACMCFG") System.Diagnostics.Debugger.Break();
 
-                cACM.g_Bytes = Convert.FromBase64String(params_Renamed[1]);
+                cACM.g_Bytes = Convert.FromBase64String(parameters[1]);
             }
         }
 

@@ -51,11 +51,11 @@ namespace AudioConverter.Core
             get { return "APECFG " + m_udeCompressionLevel.ToString(); }
             set
             {
-                var params_Renamed = value.Split(' ');
+                var parameters = value.Split(' ');
 
-                if (params_Renamed[0] != "APECFG") System.Diagnostics.Debugger.Break();
+                if (parameters[0] != "APECFG") System.Diagnostics.Debugger.Break();
 
-                m_udeCompressionLevel = (APE_COMPRESSION_LEVELS)Enum.Parse(typeof(APE_COMPRESSION_LEVELS), params_Renamed[1]);
+                m_udeCompressionLevel = (APE_COMPRESSION_LEVELS)Enum.Parse(typeof(APE_COMPRESSION_LEVELS), parameters[1]);
             }
         }
 

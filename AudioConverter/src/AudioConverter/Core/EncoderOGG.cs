@@ -50,7 +50,7 @@ namespace AudioConverter.Core
             get { return m_sngQuality; }
             set
             {
-                if (value < -.1d) value = Convert.ToSingle(-.1d);
+                if (value < -.1d) value = -.1f;
                 if (value > 1) value = 1;
 
                 m_sngQuality = value;
@@ -91,15 +91,15 @@ namespace AudioConverter.Core
             {
                 if (value.IndexOf(' ') < 1) System.Diagnostics.Debugger.Break();
 
-                var params_Renamed = value.Split(' ');
+                var parameters = value.Split(' ');
 
-                if (params_Renamed[0] != "OGGCFG") System.Diagnostics.Debugger.Break();
+                if (parameters[0] != "OGGCFG") System.Diagnostics.Debugger.Break();
 
-                m_intBitrateMax = Convert.ToInt32(params_Renamed[1]);
-                m_intBitrateMin = Convert.ToInt32(params_Renamed[2]);
-                m_intBitrateNom = Convert.ToInt32(params_Renamed[3]);
-                m_sngQuality = Convert.ToSingle(params_Renamed[4]);
-                m_udeMode = (OggEncoderMode)Enum.Parse(typeof(OggEncoderMode), params_Renamed[5]);
+                m_intBitrateMax = Convert.ToInt32(parameters[1]);
+                m_intBitrateMin = Convert.ToInt32(parameters[2]);
+                m_intBitrateNom = Convert.ToInt32(parameters[3]);
+                m_sngQuality = Convert.ToSingle(parameters[4]);
+                m_udeMode = (OggEncoderMode)Enum.Parse(typeof(OggEncoderMode), parameters[5]);
             }
         }
 
@@ -119,7 +119,7 @@ namespace AudioConverter.Core
             m_intBitrateMin = -1; // -1 to disable, >0 to use specified
             m_intBitrateNom = 192000;
 
-            m_sngQuality = Convert.ToSingle(0.4d);
+            m_sngQuality = 0.4f;
             m_udeMode = OggEncoderMode.Bitrate;
         }
 
@@ -139,14 +139,10 @@ namespace AudioConverter.Core
             m_FileOut = new FileStream(file, FileMode.Create);
             // Channels - 1+ & Samplerate - 0-44100
 
-            var og = new IntPtr(0);
-            var op = new IntPtr(0);
-            var vc = new IntPtr(0);
-
             // External structs allocated
-            og = Marshal.AllocHGlobal(new IntPtr(STRUCT_SIZE));
-            op = Marshal.AllocHGlobal(new IntPtr(STRUCT_SIZE));
-            vc = Marshal.AllocHGlobal(new IntPtr(STRUCT_SIZE));
+            var og = Marshal.AllocHGlobal(new IntPtr(STRUCT_SIZE));
+            var op = Marshal.AllocHGlobal(new IntPtr(STRUCT_SIZE));
+            var vc = Marshal.AllocHGlobal(new IntPtr(STRUCT_SIZE));
             AllocStructs();
 
             WinAPI_Vorbis.vorbis_info_init(m_vi);
@@ -159,12 +155,9 @@ namespace AudioConverter.Core
                         m_intBitrateNom, m_intBitrateMin);
                     if (ret >= 0)
                     {
-                        ret = WinAPI_Vorbis.vorbis_encode_ctl(m_vi, 0x15, IntPtr.Zero);
+                        ret = WinAPI_Vorbis.vorbis_encode_ctl(m_vi, (int)WinAPI_Vorbis.vorbis_enc_setup_cmds.OV_ECTL_RATEMANAGE2_SET, IntPtr.Zero);
                         if (ret >= 0)
                             ret = WinAPI_Vorbis.vorbis_encode_setup_init(m_vi);
-                        else
-                        {
-                        }
 
                     }
 
@@ -234,7 +227,7 @@ namespace AudioConverter.Core
                 return false;
             }
             
-            int serial = Convert.ToInt32(new Random().Next());
+            int serial = new Random().Next();
 
             if (WinAPI_Vorbis.ogg_stream_init(m_os, serial) != 0)
             {
@@ -291,8 +284,8 @@ namespace AudioConverter.Core
             // data(1)(0)  .... data(1)(floats / 2)   -> Channel 2 
 
 
-            var data = new float[floats - 1 + 1];
-            var buffer_p = new IntPtr[m_intEncChannels - 1 + 1];
+            var data = new float[floats];
+            var buffer_p = new IntPtr[m_intEncChannels];
 
 
             var buffer = WinAPI_Vorbis.vorbis_analysis_buffer(m_vd, floats / m_intEncChannels);
@@ -302,14 +295,14 @@ namespace AudioConverter.Core
             if (m_intEncChannels == 2)
             {
                 int j = 0;
-                for (int i = 0; i <= floats / 2 - 1; i++)
+                for (int i = 0; i < floats / 2; i++)
                 {
                     data[i] = float_buffer[j];
                     j += 2;
                 }
 
                 j = 1;
-                for (int i = floats / 2; i <= floats - 1; i++)
+                for (int i = floats / 2; i < floats; i++)
                 {
                     data[i] = float_buffer[j];
                     j += 2;
@@ -317,7 +310,7 @@ namespace AudioConverter.Core
             }
             else
             {
-                for (int i = 0; i <= floats - 1; i++)
+                for (int i = 0; i < floats; i++)
                     data[i] = float_buffer[i];
             }
 
@@ -349,8 +342,8 @@ namespace AudioConverter.Core
             // data(1)(0)  .... data(1)(floats / 2)   -> Channel 2 
 
 
-            var data = new float[floats - 1 + 1];
-            var buffer_p = new IntPtr[m_intEncChannels - 1 + 1];
+            var data = new float[floats];
+            var buffer_p = new IntPtr[m_intEncChannels];
 
 
             var buffer = WinAPI_Vorbis.vorbis_analysis_buffer(m_vd, floats / m_intEncChannels);
@@ -359,14 +352,14 @@ namespace AudioConverter.Core
             if (m_intEncChannels == 2)
             {
                 int j = 0;
-                for (int i = 0; i <= floats / 2 - 1; i++)
+                for (int i = 0; i < floats / 2; i++)
                 {
                     data[i] = buffer_samples[j];
                     j += 2;
                 }
 
                 j = 1;
-                for (int i = floats / 2; i <= floats - 1; i++)
+                for (int i = floats / 2; i < floats; i++)
                 {
                     data[i] = buffer_samples[j];
                     j += 2;
@@ -374,7 +367,7 @@ namespace AudioConverter.Core
             }
             else
             {
-                for (int i = 0; i <= floats - 1; i++)
+                for (int i = 0; i < floats; i++)
                     data[i] = buffer_samples[i];
             }
 
@@ -440,10 +433,10 @@ namespace AudioConverter.Core
                     // Internal error;
                     return false;
                 // Write the bytes to the file
-                byte[] bytes = new byte[page.header_len-1 + 1];
+                byte[] bytes = new byte[page.header_len];
                 Marshal.Copy(page.pHeader, bytes, 0, page.header_len);
                 m_FileOut.Write(bytes, 0, page.header_len);
-                bytes = new byte[page.body_len-1 + 1];
+                bytes = new byte[page.body_len];
                 Marshal.Copy(page.pBody, bytes, 0, page.body_len);
                 m_FileOut.Write(bytes, 0, page.body_len);
             }

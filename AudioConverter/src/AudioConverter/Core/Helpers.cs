@@ -16,8 +16,7 @@ namespace AudioConverter.Core
 
             var wfx = new WinAPI_WinMM.WaveFormatEx();
 
-            // PCM
-            wfx.wFormatTag = 0x1;
+            wfx.wFormatTag = WinAPI_WinMM.WAVE_FORMAT_PCM;
             wfx.nChannels = channels;
             wfx.nSamplesPerSec = samplerate;
             wfx.wBitsPerSample = bitspersample;
